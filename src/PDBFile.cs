@@ -110,7 +110,7 @@ namespace PDB
                 // Offset -
                 long offsetAt = reader.BaseStream.Position;
                 // Contents -
-                byte[] readBytes = reader.ReadBytes(Math.Min(16, streamLength - i));
+                byte[] readBytes = reader.ReadBytes((int)Math.Min(16, readLength - i));
                 // Every fourth byte gets an extra space. 16 bytes take 32 hex digits, 15
                 // separators and 4 extra spaces, which is the 51-character column.
                 string forHex = string.Join(" ", readBytes.Select((b, i2) => b.ToString("X2") + (i2 % 4 == 3 ? " " : "")));
