@@ -558,7 +558,9 @@ namespace PDB
                 // A clear bit means the sector is allocated, so true here means "USED".
                 sectorsAllocated.Add((sectorBuffer[allocationByte] & (1 << allocationBit)) == 0);
             }
-            foreach (int unusedSector in Enumerable.Range((header.SectorCount / (header.SectorSize * 8) + 1) * 2, ((header.SectorCount / header.SectorSize - header.SectorCount / (header.SectorSize * 8)) * 2)).Select(s => s / 2 * header.SectorSize + s % 2 + 1))
+            // The copies of the later intervals (sectors k * SectorSize + 1 and + 2) are claimed
+            // only where they lie below SectorCount: a file may end before its last interval's pair.
+            foreach (int unusedSector in Enumerable.Range((header.SectorCount / (header.SectorSize * 8) + 1) * 2, (header.SectorCount - 2) / header.SectorSize + (header.SectorCount - 3) / header.SectorSize - header.SectorCount / (header.SectorSize * 8) * 2).Select(s => s / 2 * header.SectorSize + s % 2 + 1))
                 MarkSectorUsed(sectorsUsed, unusedSector, "UNUSED Allocation Table");
             return sectorsAllocated;
         }

@@ -61,6 +61,13 @@ namespace PDB.Tests
             // Stream 2's sector entry, the last in the stream table in sector 5, takes stream 1's sector 3.
             Assert.Equal("Sector 3 ('Data Stream 2') is already used for 'Data Stream 1'.", Refusal(Patch(Pdb(new byte[0], new byte[1], new byte[1]), 5 * 512 + 20, 3)));
             Assert.Equal("Invalid sector size '0' for a file of 3072 bytes.", Refusal(Patch(Pdb(new byte[0]), 32, 0)));
+
+            // 513 sectors end one past the second interval's start, before its table copies.
+            byte[] file = Patch(Pdb(new byte[0]), 40, 513);
+            Array.Resize(ref file, 513 * 512);
+            for (int sector = 5; sector < 513; sector++)
+                file[512 + sector / 8] |= (byte)(1 << (sector % 8));
+            Assert.Contains("  0x00040000 (sector 512): free", Dump(file));
         }
 
         [Fact]
