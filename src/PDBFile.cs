@@ -115,7 +115,7 @@ namespace PDB
                 // separators and 4 extra spaces, which is the 51-character column.
                 string forHex = string.Join(" ", readBytes.Select((b, i2) => b.ToString("X2") + (i2 % 4 == 3 ? " " : "")));
                 // String -
-                string forString = string.Join<char>("", readBytes.Select(b => (char)(b < 0x20 ? '.' : (char)b)));
+                string forString = string.Join<char>("", readBytes.Select(b => b < 0x20 ? '.' : (char)b));
                 // Output
                 LogDebugLine("{0}0x{1:X4}  {2,-51} {3,-16}", indent, offsetAt, forHex, forString);
             }
@@ -623,8 +623,7 @@ namespace PDB
                         // rounded up. A stream of length 0 has none.
                         for (int i = 0; i < GetSectorCountFromLength(file.Length, header); i++)
                         {
-                            int streamFilesSector = streamTableReader.ReadInt32();
-                            sectors.Add(streamFilesSector);
+                            sectors.Add(streamTableReader.ReadInt32());
                         }
                         file.Sectors = sectors;
                     }
