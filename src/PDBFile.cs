@@ -560,7 +560,7 @@ namespace PDB
             }
             // The copies of the later intervals (sectors k * SectorSize + 1 and + 2) are claimed
             // only where they lie below SectorCount: a file may end before its last interval's pair.
-            foreach (int unusedSector in Enumerable.Range((header.SectorCount / (header.SectorSize * 8) + 1) * 2, (header.SectorCount - 2) / header.SectorSize + (header.SectorCount - 3) / header.SectorSize - header.SectorCount / (header.SectorSize * 8) * 2).Select(s => s / 2 * header.SectorSize + s % 2 + 1))
+            foreach (int unusedSector in Enumerable.Range((header.SectorCount / (header.SectorSize * 8) + 1) * 2, ((header.SectorCount / header.SectorSize - header.SectorCount / (header.SectorSize * 8)) * 2)).Select(s => s / 2 * header.SectorSize + s % 2 + 1).Where(s => s < header.SectorCount))
                 MarkSectorUsed(sectorsUsed, unusedSector, "UNUSED Allocation Table");
             return sectorsAllocated;
         }
